@@ -52,22 +52,22 @@ namespace DTectDriver
                         try                        
                         {
                             var message = _connectionManager.GetMessage(pullpointReference);
-                            if(message != null && message["input"] == "tamp")
+                            if(message != null && (string)message["input"] == "tamp")
                             {
                                 var state = ((int)message["state"] == 1) ? EventId.InputActivated : EventId.InputDeactivated;
                                 _eventManager.NewEvent(Constants.TamperInput.ToString(), state);
                             }
-                            else if (message != null && message["input"] == "temp")
+                            else if (message != null && (string)message["input"] == "temp")
                             {
                                 var state = ((int)message["state"] == 1) ? EventId.InputActivated : EventId.InputDeactivated;
                                 _eventManager.NewEvent(Constants.TemperatureInput.ToString(), state);
                             }
-                            else if (message != null && message["input"] == "pir")
+                            else if (message != null && (string)message["input"] == "pir")
                             {
                                 var state = ((int)message["state"] == 1) ? EventId.InputActivated : EventId.InputDeactivated;
                                 _eventManager.NewEvent(Constants.PirId.ToString(), state);
                             }
-                            else if (message != null && message["input"] == "lld")
+                            else if (message != null && (string)message["input"] == "lld")
                             {
                                 var state = ((int)message["state"] == 1) ? EventId.InputActivated : EventId.InputDeactivated;
                                 _eventManager.NewEvent(Constants.LowLightId.ToString(), state);

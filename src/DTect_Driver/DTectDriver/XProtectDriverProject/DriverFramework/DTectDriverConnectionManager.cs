@@ -84,6 +84,7 @@ namespace DTectDriver
 
         public override void Close()
         {
+            _inputPoller?.Stop();
             _connected = false;
         }
 
