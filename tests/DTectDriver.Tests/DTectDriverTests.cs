@@ -32,7 +32,7 @@ namespace DTectDriver.Tests
             Container = new DTectDriverDriverDefinition().GetContainer(uri, "admin", securePassword, new List<HardwareSetting>());
             Container.EventManager.EventRaised += (deviceId, eventId) => Events.Add((deviceId, eventId));
             Container.ConnectionManager.Connect(uri, "admin", securePassword, new List<HardwareSetting>());
-            Assert.True(SpinWait.SpinUntil(() => Gateway.Pullpoints > 0, 5000));
+            Assert.True(SpinWait.SpinUntil(() => Gateway.Pullpoints > 0 || !Container.ConnectionManager.IsConnected, 5000));
         }
 
         public (string, EventId) NextEvent()
@@ -71,11 +71,13 @@ namespace DTectDriver.Tests
         }
 
         [Fact]
-        public void Connect_WithAWrongPassword_IsNotConnectedAndProductInformationFails()
+        public void Connect_WithAWrongPassword_IsNotConnectedPollsNoInputsAndProductInformationFails()
         {
             using var host = new Host("wrong");
 
             Assert.False(host.Container.ConnectionManager.IsConnected);
+            Thread.Sleep(500);
+            Assert.Equal(0, host.Gateway.Pullpoints);
             Assert.Throws<ConnectionLostException>(() => host.Container.ConfigurationManager.GetProductInformation());
         }
 

@@ -51,6 +51,11 @@ namespace DTectDriver
             _mac = hostMac[1];
             _connected = _client.VerifyCredentials(_mac, _userName, _password.ToRawString());
 
+            if (!_connected)
+            {
+                return;
+            }
+
             _inputPoller = new InputPoller(Container.EventManager, this);
             _inputPoller.Start();
         }

@@ -41,8 +41,9 @@ namespace DTectDriver
                 ActivateOutput(deviceId);
                 TriggerTimerMap map = new TriggerTimerMap();
                 map.DeviceId = deviceId;
-                map.TriggerTimer = new Timer(TimerCallback, map, durationMs, -1);
-                _triggerTimers.Add(map);
+                map.TriggerTimer = new Timer(TimerCallback, map, Timeout.Infinite, -1);
+                lock (_triggerTimers) _triggerTimers.Add(map);
+                map.TriggerTimer.Change(durationMs, -1);
                 return;
             }
 
@@ -100,7 +101,7 @@ namespace DTectDriver
             }
 
             DeactivateOutput(map.DeviceId);
-            _triggerTimers.Remove(map);
+            lock (_triggerTimers) _triggerTimers.Remove(map);
             map.TriggerTimer.Dispose();
         }
     }
