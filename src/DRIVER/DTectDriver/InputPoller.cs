@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Threading;
 using VideoOS.Platform.DriverFramework.Definitions;
 using VideoOS.Platform.DriverFramework.Managers;
@@ -29,7 +28,7 @@ namespace DTectDriver
             Toolbox.Log.Trace("Input poller starting");
             _listenerThread = new Lazy<Thread>(() => new Thread(CommunicationThreadMainLoop)
             {
-                Name = String.Format(CultureInfo.InvariantCulture, $"D-Tect driver listener thread for input events")
+                Name = "D-Tect driver listener thread for input events"
             });
             _listenerThread.Value.Start();
         }
