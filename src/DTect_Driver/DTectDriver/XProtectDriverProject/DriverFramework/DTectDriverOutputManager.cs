@@ -41,9 +41,9 @@ namespace DTectDriver
                 ActivateOutput(deviceId);
                 TriggerTimerMap map = new TriggerTimerMap();
                 map.DeviceId = deviceId;
-                map.TriggerTimer = new Timer(TimerCallback, map, Timeout.Infinite, -1);
+                map.TriggerTimer = new Timer(TimerCallback, map, Timeout.Infinite, Timeout.Infinite);
                 lock (_triggerTimers) _triggerTimers.Add(map);
-                map.TriggerTimer.Change(durationMs, -1);
+                map.TriggerTimer.Change(durationMs, Timeout.Infinite);
                 return;
             }
 
